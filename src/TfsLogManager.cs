@@ -50,9 +50,10 @@ namespace TfsPlugIn.Runtime
 
         private void Initialize()
         {
+            // log4net.config is read from the folder of this assembly (TfsPlugIn.Runtime.dll).
             // ConfigureAndWatch also reloads the file whenever it changes; a missing file leaves
             // the repository unconfigured, and the check below then fails.
-            XmlConfigurator.ConfigureAndWatch(new FileInfo(@"C:\Source_Pelvavio\TfsPlugIn\Source\TfsPlugIn.Runtime\log4net.config"));
+            XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(Path.GetDirectoryName(typeof(TfsLogManager).Assembly.Location), "log4net.config")));
             // Construction throws unless log4net reports a loaded configuration, so Instance never
             // returns a manager that silently logs nothing.
             if (!LogManager.GetRepository().Configured)
