@@ -85,6 +85,7 @@ namespace TfsPlugIn.Runtime.Tests
             finally
             {
                 context.Unload();
+                Directory.Delete(folder, true);
             }
         }
 
